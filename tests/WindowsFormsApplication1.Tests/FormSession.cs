@@ -12,12 +12,14 @@ namespace WindowsFormsApplication1.Tests
     /// <summary>
     /// A folder of sets made for one test and made the working folder, with Form1 shown on it as
     /// the program starts it. Dialogs are answered with the button texts given to Answer, in turn,
-    /// and the text of each message box is kept in Messages.
+    /// and the text of each message box is kept in Messages, with the log as it stood when the last
+    /// one showed in LogAtLastMessage.
     /// </summary>
     sealed class FormSession : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "sets-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Messages = new List<string>();
+        public string[] LogAtLastMessage;
         public readonly Form1 Form;
         readonly Queue<string> answers = new Queue<string>();
         readonly Timer timer = new Timer { Interval = 50 };
@@ -97,6 +99,7 @@ namespace WindowsFormsApplication1.Tests
                 if (text != null)
                 {
                     Messages.Add((string)text.GetValue(dialog));
+                    LogAtLastMessage = Log();
                 }
                 string answer = answers.Count > 0 ? answers.Dequeue() : null;
                 Button button = dialog.Controls.OfType<Button>().FirstOrDefault(b => b.Text == answer);
