@@ -89,8 +89,11 @@ namespace WindowsFormsApplication1
                     }
                 }
                 // Setting the selection raises SelectedIndexChanged, which loads the number and
-                // the previews for that entry.
+                // the previews for that entry. A number that is already shown raises no
+                // ValueChanged, so the previews and old paths are then loaded here for this folder.
+                decimal shown = numericUpDownNum.Value;
                 listBox1.SelectedIndex = sel;
+                if (numericUpDownNum.Value == shown) { updatefilenumber(); }
                 listBox1.Focus();
             }
         }
@@ -316,6 +319,7 @@ namespace WindowsFormsApplication1
             if (result == DialogResult.OK)
             {
                 textBoxMainDir.Text = folderBrowserDialog1.SelectedPath;
+                getnums();
             }
         }
 

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using Xunit;
@@ -88,6 +89,14 @@ namespace WindowsFormsApplication1.Tests
                 Application.DoEvents();
                 Assert.Equal(session.Dir, box.Text);
                 Assert.Equal(new[] { "00005" }, Entries(session));
+                // A folder whose first number is the one already shown.
+                string same = Directory.CreateDirectory(Path.Combine(session.Dir, "same")).FullName;
+                File.Copy(Path.Combine(session.Dir, "00000007_00005.bmp"), Path.Combine(same, "00000007_00005.bmp"));
+                box.Focus();
+                box.Text = same;
+                session.Get<Button>("buttonView").Focus();
+                Application.DoEvents();
+                Assert.Equal("Dir: " + same, session.Get<Label>("labelMessage").Text);
             }
         }
 
@@ -211,6 +220,20 @@ namespace WindowsFormsApplication1.Tests
                 session.Answer("OK");
                 session.Click("buttonDir");
                 Assert.Equal(session.Dir, box.Text);
+                // A folder chosen in the dialog is listed, and the rename stays inside it.
+                string other = Directory.CreateDirectory(Path.Combine(session.Dir, "other")).FullName;
+                foreach (string name in FormSession.SetFiles(8))
+                {
+                    File.Copy(Path.Combine(session.Dir, "00000007_00005.bmp"), Path.Combine(other, name));
+                }
+                ((FolderBrowserDialog)typeof(Form1).GetField("folderBrowserDialog1", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(session.Form)).SelectedPath = other;
+                session.Get<NumericUpDown>("numericUpDownNew").Value = 9;
+                session.Answer("OK", "Yes", "OK");
+                session.Click("buttonDir");
+                session.Click("button1");
+                Assert.Equal(new[] { "00009" }, Entries(session));
+                Assert.All(FormSession.SetFiles(5), name => Assert.True(File.Exists(Path.Combine(session.Dir, name)), name));
             }
         }
     }
