@@ -148,16 +148,16 @@ namespace WindowsFormsApplication1
         /// Logs whether one target path exists and raises newfileexisttag if it does; button1_Click
         /// reads that flag to ask before overwriting.
         /// </summary>
-        private void newfileadd(string newfulldira)
+        private void newfileadd(string newfulldir)
         {
-            if (File.Exists(newfulldira))
+            if (File.Exists(newfulldir))
             {
-                richTextBox1.AppendText("[newfile] " + newfulldira + " [存在]\n");
+                richTextBox1.AppendText("[newfile] " + newfulldir + " [存在]\n");
                 newfileexisttag=1;
             }
             else
             {
-                richTextBox1.AppendText("[newfile] " + newfulldira + " [不存在]\n");
+                richTextBox1.AppendText("[newfile] " + newfulldir + " [不存在]\n");
             }
         }
         #endregion
@@ -435,22 +435,22 @@ namespace WindowsFormsApplication1
         /// Copies first and deletes the old file only after the copy succeeds, so a failed copy
         /// leaves the old file where it was.
         /// </summary>
-        private void renametonewfile(string oldfile1,string newfile1,Bitmap newbmp)
+        private void renametonewfile(string oldfile,string newfile,Bitmap newbmp)
         {
             try
             {
-                richTextBox1.AppendText("[复制] " + oldfile1 + " 到 " + newfile1);
+                richTextBox1.AppendText("[复制] " + oldfile + " 到 " + newfile);
                 // Overwrite is true because the user has already agreed to replace existing new
                 // files.
-                File.Copy(oldfile1, newfile1,true);
+                File.Copy(oldfile, newfile,true);
                 richTextBox1.AppendText(" 成功.\n");
-                richTextBox1.AppendText("[删除] " + oldfile1);
-                File.Delete(oldfile1);
+                richTextBox1.AppendText("[删除] " + oldfile);
+                File.Delete(oldfile);
                 richTextBox1.AppendText(" 成功.\n\n");
             }
             catch
             {
-                richTextBox1.AppendText("\n[改名出错！] "+ oldfile1+ " 到 "+newfile1+ "\n\n");
+                richTextBox1.AppendText("\n[改名出错！] "+ oldfile+ " 到 "+newfile+ "\n\n");
                 // Rethrown so button1_Click stops before the remaining files and reports the
                 // failure.
                 throw;
