@@ -229,7 +229,7 @@ namespace WindowsFormsApplication1
             catch (Exception ex)
             {
                 Cursor.Current = Cursors.Default;
-                MessageBox.Show("程序出现异常错误！ " + ex.Message.ToString());
+                MessageBox.Show("程序出现异常错误！ " + ex.Message);
             }
             //恢复箭头形状
             Cursor.Current = Cursors.Default;
