@@ -211,7 +211,7 @@ namespace WindowsFormsApplication1.Tests
         }
 
         [Fact]
-        public void BrowseOkPutsTheChosenFolderInTheBox()
+        public void BrowseOkPutsTheChosenFolderInTheBoxAndRenamesInsideIt()
         {
             using (var session = new FormSession(5))
             {
